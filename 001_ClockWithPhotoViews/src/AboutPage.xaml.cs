@@ -1,8 +1,6 @@
 using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using ClockWithPhoto.ViewModels;
-using ClockWithPhoto.Services;
 
 using System.Linq;
 using System.ComponentModel.Design;

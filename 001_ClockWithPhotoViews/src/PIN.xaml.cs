@@ -1,6 +1,5 @@
 using System;
 using System.Threading.Tasks;
-using Rg.Plugins.Popup.Services;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

@@ -2,11 +2,6 @@ using Xamarin.Forms;
 using ClockWithPhoto;
 using ClockWithPhoto.Views;
 using Xamarin.Forms.Xaml;
-using static ClockWithPhoto.ClassFunc;
-using static ClockWithPhoto.AppResources;
-using static ClockWithPhoto.MainPage;
-using Rg.Plugins.Popup.Animations;
-using Rg.Plugins.Popup.Enums;
 
 namespace ClockWithPhoto.Views
 {

@@ -12,7 +12,6 @@ using Xamarin.Forms;
 using Plugin.Geolocator;
 using Plugin.SimpleAudioPlayer;
 using Rg.Plugins.Popup.Extensions;
-using ClockWithPhoto.Services;
 using ClockWithPhoto.Views;
 
 namespace ClockWithPhoto
