@@ -121,6 +121,7 @@ namespace ClockWithPhoto.Host
         /// <summary>Runs the action on this thread, then everything it leads to, until nothing is left.</summary>
         public void RunUntilIdle(Action action)
         {
+            SynchronizationContext caller = Current;
             SetSynchronizationContext(this);
             queue.Add(action);
             while (queue.TryTake(out Action next, Volatile.Read(ref operations) > 0 ? TimeSpan.FromMinutes(2) : TimeSpan.Zero))
@@ -134,6 +135,7 @@ namespace ClockWithPhoto.Host
                     Console.WriteLine("Exception: " + ex.Message);
                 }
             }
+            SetSynchronizationContext(caller);
         }
     }
 }

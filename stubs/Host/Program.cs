@@ -56,6 +56,7 @@ namespace ClockWithPhoto.Host
                 app.PassToast(text => { Console.WriteLine("Toast: " + text); return Task.CompletedTask; });
                 app.PassReOpen(ReOpenCamera);
                 app.DescendantAdded += (sender, e) => EnablePlatform(e.Element);
+                app.PropertyChanged += (sender, e) => { if (e.PropertyName == nameof(app.MainPage)) EnablePlatform(app.MainPage); };
                 EnablePlatform(app.MainPage);
             });
             PrintScreen();
