@@ -25,6 +25,8 @@ namespace ClockWithPhoto.Tests
                 new[] { "IPAddress", "Name", "Colour", "PIN", "DirectionCheck", "ClockMethod" }.Select(k => Application.Current.Properties[k]));
 
             Assert.Contains("Alert: Customer ID: This customer ID is not recognised [Close]", Tablet.Run("tap btnImport\ntype tbID 9999\nenter tbID"));
+            Customer.Stop();
+            Assert.Contains("Alert: Communications Problem: Customer server not found [Close]", Tablet.Run("tap btnImport\ntype tbID 1002\ntap btnSave"));
             Assert.Equal("Evretor", Application.Current.Properties["Name"]);
         }
 
@@ -49,11 +51,24 @@ namespace ClockWithPhoto.Tests
             int last = LastClocking();
 
             Assert.Contains("Alert: Clocking: Please select a site [Close]", Tablet.Run("tap btnIn\ntap btnLogin", "1357"));
-            string screen = Tablet.Run("pick cbClients 2\npick cbDepartments 1\npick cbEmployees 1\ntap btnLogin");
+            Assert.Contains("Alert: Clocking: Please select a department [Close]", Tablet.Run("pick cbClients 2\ntap btnLogin"));
+            Assert.Contains("Alert: Clocking: Please select an employee [Close]", Tablet.Run("pick cbDepartments 1\ntap btnLogin"));
+            string screen = Tablet.Run("pick cbEmployees 1\ntap btnLogin");
 
             Assert.Contains("Sound: played 844 bytes", screen);
             Assert.Contains("Toast: Clocking for Alice Jones sent successfully", screen);
             Assert.Equal(new[] { "21", "101", "In", "51.5", "-0.12", "" }, Assert.Single(ClockingsAfter(last)));
+        }
+
+        [Fact]
+        public void StaffIdClockingFindsTheEmployeeByNumberAndUsesTheUnitSetting()
+        {
+            Customer.Import("1002");
+            int last = LastClocking();
+
+            Assert.Contains("Alert: Clocking: Employee has not been found. Please refresh employee records [Close]", Tablet.Run("tap btnIn\ntype tbStaff 5999\ntap btnLogin", "2468"));
+            Assert.Contains("Toast: Clocking for Carol Brown sent successfully", Tablet.Run("type tbStaff 5003\ntap btnLogin"));
+            Assert.Equal(new[] { "23", "1", "In" }, Assert.Single(ClockingsAfter(last)).Take(3));
         }
 
         [Fact]
