@@ -85,7 +85,7 @@ namespace ClockWithPhoto.Host
                 Console.WriteLine("Commands: tap NAME, type NAME TEXT, enter NAME, pick NAME INDEX, tab N, quit");
                 return;
             }
-            object control = Controls(TopPage()).FirstOrDefault(c => c.Name == words[1]).Control;
+            object control = Controls(TopPage()).FirstOrDefault(c => c.Name == words[1] && Visible(c.Control)).Control;
             switch (control)
             {
                 case Button button when words[0] == "tap" && button.IsEnabled:

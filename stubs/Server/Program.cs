@@ -52,7 +52,7 @@ namespace ClockWithPhoto.Server
                 var values = form.ToDictionary(f => f.Key, f => f.Key == "nProject" || f.Key == "TID" ? f.Value.ToString() : Decrypt(f.Value));
                 string reply = function switch
                 {
-                    "GetSQLDataIncludeProject" => Rows(connection, values["szSQL"].Replace("+", "||"), new Dictionary<string, string>()),
+                    "GetSQLDataIncludeProject" => Rows(connection, values["szSQL"].Replace("+", "||")),
                     "LocateWithPhotoVerifyIncludeProject" or "LocateWithPhotoVerifyAndDivisionIncludeProject" => Clock(connection, values),
                     "GetClockingInformationExIncludeProject" => ClockingInformation(connection, values),
                     "SendEnrollmentImageIncludeProject" => Enrol(connection, values, 0),
@@ -129,8 +129,8 @@ namespace ClockWithPhoto.Server
             return "OK";
         }
 
-        static string Rows(string connection, string sql, Dictionary<string, string> parameters) =>
-            string.Concat(Query(connection, sql, parameters).Select(row => string.Join(":::", row) + ";;;"));
+        static string Rows(string connection, string sql) =>
+            string.Concat(Query(connection, sql, new Dictionary<string, string>()).Select(row => string.Join(":::", row) + ";;;"));
 
         static List<string[]> Query(string connection, string sql, Dictionary<string, string> parameters)
         {
