@@ -35,7 +35,7 @@ namespace ClockWithPhoto.Host
         }
 
         /// <summary>Starts the app as the head does: the photo is what the camera sees, the properties file is the device's store.</summary>
-        public static App Start(string photo, string propertiesPath)
+        public static void Start(string photo, string propertiesPath)
         {
             photoFile = photo;
             properties.Path = propertiesPath;
@@ -48,10 +48,9 @@ namespace ClockWithPhoto.Host
                 MessagingCenter.Subscribe<Page, AlertArguments>(subscriber, Page.AlertSignalName, ShowAlert);
                 MessagingCenter.Subscribe<Page, PromptArguments>(subscriber, Page.PromptSignalName, ShowPrompt);
             }
-            App app = null;
             MainThread.Instance.RunUntilIdle(() =>
             {
-                app = new App();
+                var app = new App();
                 app.PassFunction(TakePhoto);
                 app.PassToast(text => { Console.WriteLine("Toast: " + text); return Task.CompletedTask; });
                 app.PassReOpen(ReOpenCamera);
@@ -60,7 +59,6 @@ namespace ClockWithPhoto.Host
                 EnablePlatform(app.MainPage);
             });
             PrintScreen();
-            return app;
         }
 
         /// <summary>Runs one command, waits until the app is idle, saves the properties and prints the screen.</summary>

@@ -132,7 +132,7 @@ namespace ClockWithPhoto.Server
         static string Rows(string connection, string sql) =>
             string.Concat(Query(connection, sql, new Dictionary<string, string>()).Select(row => string.Join(":::", row) + ";;;"));
 
-        static List<string[]> Query(string connection, string sql, Dictionary<string, string> parameters)
+        public static List<string[]> Query(string connection, string sql, Dictionary<string, string> parameters)
         {
             using var db = new SqliteConnection(connection);
             db.Open();

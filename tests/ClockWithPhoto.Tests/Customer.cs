@@ -3,7 +3,6 @@ using System.IO;
 using System.Runtime.CompilerServices;
 using ClockWithPhoto.Server;
 using Microsoft.AspNetCore.Builder;
-using Microsoft.Data.Sqlite;
 
 namespace ClockWithPhoto.Tests
 {
@@ -37,22 +36,6 @@ namespace ClockWithPhoto.Tests
             return Tablet.Run($"tab 1\ntap btnImport\ntype tbID {id}\ntap btnSave\ntap btnRefresh\ntab 0");
         }
 
-        public static List<string[]> Query(string sql)
-        {
-            using var db = new SqliteConnection("Data Source=" + Database);
-            db.Open();
-            using var command = db.CreateCommand();
-            command.CommandText = sql;
-            using var reader = command.ExecuteReader();
-            var rows = new List<string[]>();
-            while (reader.Read())
-            {
-                var row = new string[reader.FieldCount];
-                for (int i = 0; i < row.Length; i++)
-                    row[i] = reader.GetValue(i).ToString();
-                rows.Add(row);
-            }
-            return rows;
-        }
+        public static List<string[]> Query(string sql) => GpsServer.Query("Data Source=" + Database, sql, new Dictionary<string, string>());
     }
 }
