@@ -48,6 +48,10 @@ namespace ClockWithPhoto.Views
             btnImport.TextColor = Color.FromHex(App.mp.m_szTextColour);
             btnRefresh.BackgroundColor = Color.FromHex(App.mp.m_szColour);
             btnRefresh.TextColor = Color.FromHex(App.mp.m_szTextColour);
+            btnWeb.BackgroundColor = Color.FromHex(App.mp.m_szColour);
+            btnWeb.TextColor = Color.FromHex(App.mp.m_szTextColour);
+            btnPrivacy.BackgroundColor = Color.FromHex(App.mp.m_szColour);
+            btnPrivacy.TextColor = Color.FromHex(App.mp.m_szTextColour);
 
             if (App.mp.m_szImage != "")
             {

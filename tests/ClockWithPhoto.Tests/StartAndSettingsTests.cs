@@ -40,5 +40,14 @@ namespace ClockWithPhoto.Tests
             Tablet.Run("tab 1\ntap btnSetting\ntype tbPIN 4321\ntap btnLogin\ntype tbIP other.test\ntap btnCancel");
             Assert.Equal("server.test:8080", Application.Current.Properties["IPAddress"]);
         }
+
+        [Fact]
+        public void AboutLinksOpenTheWebsiteAndPrivacyPages()
+        {
+            Tablet.Start();
+            string screen = Tablet.Run("tab 1\ntap btnWeb\ntap btnPrivacy");
+            Assert.Contains("Browser: http://vendor.example", screen);
+            Assert.Contains("Browser: https://www.vendor.example/termsandconditions.html", screen);
+        }
     }
 }
