@@ -171,8 +171,8 @@ namespace ClockWithPhoto.Views
         }
 
         /// <summary>
-        /// Callback for a server reply. Any reply not starting with "OK" is ignored without a
-        /// message; always returns true.
+        /// Callback for a server reply. Any reply not starting with "OK" is shown on the current
+        /// page, since the clocking was not recorded; always returns true.
         /// </summary>
         public bool HandleClock(string szIn)
 		{
@@ -201,6 +201,10 @@ namespace ClockWithPhoto.Views
                         // resent, so a working connection also flushes the backlog.
                         App.mp.LoadFailData();
                         App.mp.SendFailData();
+                    }
+                    else
+                    {
+                        App.ip.DisplayAlert("Clocking", "Clocking for " + m_szEmployeeFriend + " not completed - " + szIn, "Close");
                     }
                 }
             }
@@ -288,12 +292,13 @@ namespace ClockWithPhoto.Views
 
         /// <summary>
         /// Gets a position, builds the request and hands it to CallServerFunctionRetry, which calls
-        /// HandleClock on reply or HandleClockFail on failure. The clocking is sent in every path:
-        /// with a position, with none, and after any exception, where latitude and longitude go as
-        /// a single space.
+        /// HandleClock on reply or HandleClockFail on failure. The clocking is sent once in every
+        /// path: with a position, with none, and after an exception before the send, where latitude
+        /// and longitude go as a single space.
         /// </summary>
         public async Task LoginTapped(string dirn, string szUnit, string szEmployeeID)
         {
+            bool bSent = false;
             try
             {
                 Page pg = App.ip;
@@ -345,12 +350,13 @@ namespace ClockWithPhoto.Views
 
                         App.mp.CallServerFunctionRetry(szURI, false, HandleClock, HandleClockFail, true);
                     }
+                    bSent = true;
                     // Leaves the page after the send is started, not after it finishes; the result
-                    // reaches the user only as a toast from the callbacks.
+                    // reaches the user from the callbacks.
                     if (Device.RuntimePlatform == "iOS")
                     {
                         // pg is App.ip; if that is null this throws and, inside the try, falls
-                        // into the catch, which sends the clocking a second time.
+                        // into the catch, which does not send the clocking again.
                         await pg.Navigation.PopToRootAsync();
                     }
                     else
@@ -392,6 +398,7 @@ namespace ClockWithPhoto.Views
                         "&photo=" + App.Encrypt(App.m_Photo);
                         App.mp.CallServerFunctionRetry(szURI, false, HandleClock, HandleClockFail, true);
                     }
+                    bSent = true;
 
                     if (Device.RuntimePlatform == "iOS")
                     {
@@ -406,12 +413,13 @@ namespace ClockWithPhoto.Views
             catch (Exception)
             {
                 // Exceptions can come from geolocation or from navigation after a send, so the
-                // popup is cleared again and the record is sent with blank coordinates.
+                // popup is cleared again and, unless it was already sent, the record is sent with
+                // blank coordinates.
                 Page pg = App.ip;
                 if( pg != null )
                     await pg.Navigation.PopAllPopupAsync(true);
                 DateTime dx = DateTime.Now;
-                if (bShowDivisions == true)
+                if (bSent == false && bShowDivisions == true)
                 {
                     string szURI = "LocateWithPhotoVerifyAndDivision?phonetime=" + App.Encrypt(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")) +
                         "&employeeID=" + App.Encrypt(szEmployeeID) +
@@ -426,7 +434,7 @@ namespace ClockWithPhoto.Views
                         "&division=" + App.Encrypt(cbDivisions.Items[cbDivisions.SelectedIndex]);
                     App.mp.CallServerFunctionRetry(szURI, false, HandleClock, HandleClockFail, true);
                 }
-                else
+                else if (bSent == false)
                 {
                     string szURI = "LocateWithPhotoVerify?phonetime=" + App.Encrypt(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")) +
                         "&employeeID=" + App.Encrypt(szEmployeeID) +
@@ -443,8 +451,8 @@ namespace ClockWithPhoto.Views
 
                 if (Device.RuntimePlatform == "iOS")
                 {
-                    // Not covered by any handler; an exception here goes up to the un-awaited
-                    // caller.
+                    // Not covered here; an exception goes up to the caller, and Login_Tapped
+                    // shows it.
                     await pg.Navigation.PopToRootAsync();
                 }
                 else
@@ -496,14 +504,6 @@ namespace ClockWithPhoto.Views
                         await DisplayAlert("Clocking", "Please select an employee", "Close");
                         return;
                     }
-                    if (bShowDivisions == true)
-                    {
-                        if (cbDivisions.SelectedIndex == 0)
-                        {
-                            await DisplayAlert("Clocking", "Please select a division", "Close");
-                            return;
-                        }
-                    }
                     m_szEmployee = cbEmployees.Items[cbEmployees.SelectedIndex];
                     szEmployeeID = selectedEmployees[cbEmployees.SelectedIndex];
                     // Leaves m_szEmployeeFriend set by the last matching row; no break, so
@@ -538,6 +538,15 @@ namespace ClockWithPhoto.Views
                         return;
                     }
                 }
+                // Both ways of choosing the employee send the division, so both need one chosen.
+                if (bShowDivisions == true)
+                {
+                    if (cbDivisions.SelectedIndex == 0)
+                    {
+                        await DisplayAlert("Clocking", "Please select a division", "Close");
+                        return;
+                    }
+                }
                 string szDirn = "In";
                 if (App.mp.direction == 1)
                     szDirn = "Out";
@@ -564,9 +573,8 @@ namespace ClockWithPhoto.Views
                 }
                 else
                 {
-                    // Not awaited, so exceptions inside LoginTapped after its first await are not
-                    // caught by this try.
-                    LoginTapped(szDirn, szUnit, szEmployeeID);
+                    // Awaited, so an exception that LoginTapped lets out is shown by this catch.
+                    await LoginTapped(szDirn, szUnit, szEmployeeID);
                 }
             }
             catch (Exception ex)

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using Xamarin.Forms;
 using Xunit;
@@ -69,6 +70,16 @@ namespace ClockWithPhoto.Tests
             Assert.Contains("Alert: Clocking: Employee has not been found. Please refresh employee records [Close]", Tablet.Run("tap btnIn\ntype tbStaff 5999\ntap btnLogin", "2468"));
             Assert.Contains("Toast: Clocking for Carol Brown sent successfully", Tablet.Run("type tbStaff 5003\ntap btnLogin"));
             Assert.Equal(new[] { "23", "1", "In" }, Assert.Single(ClockingsAfter(last)).Take(3));
+
+            // A division company clocking by staff ID, with Ned Nobody gone from the server since the last refresh.
+            Tablet.Start(new Dictionary<string, string>
+            {
+                ["IPAddress"] = Customer.Address, ["Name"] = "Evretor", ["ClockMethod"] = "0", ["Client"] = "0", ["Divisions"] = "North:::31;;;",
+                ["Employees"] = "21:::Jones, Alice:::Care:::5001:::Alice Jones;;;99:::Nobody, Ned:::Care:::5099:::Ned Nobody;;;",
+            });
+            Assert.Contains("Alert: Clocking: Please select a division [Close]", Tablet.Run("tap btnIn\ntype tbStaff 5001\ntap btnLogin", "0000"));
+            Assert.Contains("Alert: Clocking: Clocking for Ned Nobody not completed - Employee not found", Tablet.Run("type tbStaff 5099\npick cbDivisions 1\ntap btnLogin"));
+            Assert.Single(ClockingsAfter(last));
         }
 
         [Fact]
