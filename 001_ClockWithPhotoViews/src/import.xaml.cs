@@ -52,6 +52,7 @@ namespace ClockWithPhoto.Views
         }
         public bool HandleFail()
         {
+            tbID.IsEnabled = true;
             DisplayAlert("Communications Problem", "Customer server not found", "Close");
             return true;
         }

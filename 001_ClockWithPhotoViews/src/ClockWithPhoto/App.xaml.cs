@@ -290,6 +290,8 @@ namespace ClockWithPhoto
 
         public bool HandleClock(string szIn)
         {
+            if (szIn.Length < 2 || szIn.Substring(0, 2) != "OK")
+                return true;
             fds.RemoveAt(0);
             SaveFailData();
             if (fds.Count > 0)
@@ -582,7 +584,7 @@ namespace ClockWithPhoto
 
             if (decryptedValue == null)
             {
-                return "";
+                throw new InvalidDataException("No return data");
             }
 
             return PCLCrypto.WinRTCrypto.CryptographicBuffer.ConvertBinaryToString(Encoding.UTF8, decryptedValue);
