@@ -77,9 +77,10 @@ namespace ClockWithPhoto.Tests
                 ["IPAddress"] = Customer.Address, ["Name"] = "Evretor", ["ClockMethod"] = "0", ["Client"] = "0", ["Divisions"] = "North:::31;;;",
                 ["Employees"] = "21:::Jones, Alice:::Care:::5001:::Alice Jones;;;99:::Nobody, Ned:::Care:::5099:::Ned Nobody;;;",
             });
+            last = LastClocking();
             Assert.Contains("Alert: Clocking: Please select a division [Close]", Tablet.Run("tap btnIn\ntype tbStaff 5001\ntap btnLogin", "0000"));
             Assert.Contains("Alert: Clocking: Clocking for Ned Nobody not completed - Employee not found", Tablet.Run("type tbStaff 5099\npick cbDivisions 1\ntap btnLogin"));
-            Assert.Single(ClockingsAfter(last));
+            Assert.Empty(ClockingsAfter(last));
         }
 
         [Fact]
