@@ -197,18 +197,18 @@ namespace ClockWithPhoto.Views
                 szFnUrl = "http://registration.example/RegistrationService/Customer.asmx/GetTabletSetupEx?ID=" + Uri.EscapeDataString(szCode);
                 //Separate URL from Params
                 int splitPos = szFnUrl.IndexOf('?');
-                string szParam = szFnUrl;   //Assume there are no lParams
-                string szUrls = "";
+                string szUrl = szFnUrl;   //Assume there are no lParams
+                string szParams = "";
 
                 if (splitPos != -1)	// There are some lParams
                 {
-                    szParam = szFnUrl.Substring(0, splitPos);	// szParam now contains only the URL
-                    szUrls = szFnUrl.Substring(splitPos + 1, szFnUrl.Length - splitPos - 1);	// szUrls now only contain the lParams
+                    szUrl = szFnUrl.Substring(0, splitPos);	// szUrl now contains only the URL
+                    szParams = szFnUrl.Substring(splitPos + 1, szFnUrl.Length - splitPos - 1);	// szParams now only contain the lParams
                 }
-                System.Net.WebRequest request = System.Net.WebRequest.Create(szParam);
+                System.Net.WebRequest request = System.Net.WebRequest.Create(szUrl);
                 request.ContentType = "application/x-www-form-urlencoded";
                 request.Method = "POST";
-                byte[] payload = App.mp.StringToAscii(szUrls);
+                byte[] payload = App.mp.StringToAscii(szParams);
                 System.IO.Stream outStream = null;
                 try
                 {

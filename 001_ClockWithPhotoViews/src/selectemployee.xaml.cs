@@ -35,11 +35,11 @@ namespace ClockWithPhoto.Views
                 // third distinct department lands at 3.
                 int i = 1;
 
-                string szSelectedDepeartment = "";
+                string szSelectedDepartment = "";
 
                 if (Xamarin.Forms.Application.Current.Properties.ContainsKey("Department"))
                 {
-                    szSelectedDepeartment = Application.Current.Properties["Department"] as string;
+                    szSelectedDepartment = Application.Current.Properties["Department"] as string;
                 }
 
                 string szDepartmentsAdded = "";
@@ -54,7 +54,7 @@ namespace ClockWithPhoto.Views
                         cbDepartments.Items.Add(row[2]);
                         // Preselects the department stored under "Department" in the application
                         // properties, if one matches.
-                        if (szSelectedDepeartment == row[2])
+                        if (szSelectedDepartment == row[2])
                             cbDepartments.SelectedIndex = i;
                         i++;
                     }

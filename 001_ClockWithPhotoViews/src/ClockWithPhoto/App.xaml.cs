@@ -527,25 +527,25 @@ namespace ClockWithPhoto
         }
   
 
-        static byte[] decryptDataBuffer(byte[] derivedKeyBuffer, byte[] stringToDecrypt, PCLCrypto.SymmetricAlgorithm algNameString, int keysize, byte[] ivBuffer)
+        static byte[] decryptDataBuffer(byte[] derivedKeyBuffer, byte[] bufferToDecrypt, PCLCrypto.SymmetricAlgorithm algorithm, int keysize, byte[] ivBuffer)
         {
 
-            byte[] outbufTemp = null;
+            byte[] decryptedBuffer = null;
             try
             {
-                var initVectorBuff = PCLCrypto.WinRTCrypto.CryptographicBuffer.CreateFromByteArray(stringToDecrypt);
-                var objAlg1 = PCLCrypto.WinRTExtensions.OpenAlgorithm(PCLCrypto.WinRTCrypto.SymmetricKeyAlgorithmProvider, algNameString);
-                var key = objAlg1.CreateSymmetricKey(derivedKeyBuffer);
+                var buffToDecrypt = PCLCrypto.WinRTCrypto.CryptographicBuffer.CreateFromByteArray(bufferToDecrypt);
+                var keyAlgProvider = PCLCrypto.WinRTExtensions.OpenAlgorithm(PCLCrypto.WinRTCrypto.SymmetricKeyAlgorithmProvider, algorithm);
+                var key = keyAlgProvider.CreateSymmetricKey(derivedKeyBuffer);
 
 
-                outbufTemp = PCLCrypto.WinRTCrypto.CryptographicEngine.Decrypt(key, initVectorBuff, null);
+                decryptedBuffer = PCLCrypto.WinRTCrypto.CryptographicEngine.Decrypt(key, buffToDecrypt, null);
             }
 
             catch (Exception ex)
             {
             }
 
-            return outbufTemp;
+            return decryptedBuffer;
         }
 
         public string Decrypt(string szInput)
@@ -590,19 +590,19 @@ namespace ClockWithPhoto
             return PCLCrypto.WinRTCrypto.CryptographicBuffer.ConvertBinaryToString(Encoding.UTF8, decryptedValue);
         }
 
-        static private byte[] encryptDataBuffer(byte[] derivedKeyBuffer, byte[] bufferToEncrypt, PCLCrypto.SymmetricAlgorithm algNameString, int keysize, byte[] ivBuffer)
+        static private byte[] encryptDataBuffer(byte[] derivedKeyBuffer, byte[] bufferToEncrypt, PCLCrypto.SymmetricAlgorithm algorithm, int keysize, byte[] ivBuffer)
         {
-            byte[] encrptedString = null;
+            byte[] encryptedBuffer = null;
 
             try
             {
-                var keyAlgProvder = PCLCrypto.WinRTExtensions.OpenAlgorithm(PCLCrypto.WinRTCrypto.SymmetricKeyAlgorithmProvider, algNameString);
+                var keyAlgProvider = PCLCrypto.WinRTExtensions.OpenAlgorithm(PCLCrypto.WinRTCrypto.SymmetricKeyAlgorithmProvider, algorithm);
 
-                var computedSymKey = keyAlgProvder.CreateSymmetricKey(derivedKeyBuffer);
+                var computedSymKey = keyAlgProvider.CreateSymmetricKey(derivedKeyBuffer);
                 var buffEncrypted = PCLCrypto.WinRTCrypto.CryptographicBuffer.CreateFromByteArray(bufferToEncrypt);
                 var outbufEncrypted = PCLCrypto.WinRTCrypto.CryptographicEngine.Encrypt(computedSymKey, buffEncrypted, null);
 
-                PCLCrypto.WinRTCrypto.CryptographicBuffer.CopyToByteArray(outbufEncrypted, out encrptedString);
+                PCLCrypto.WinRTCrypto.CryptographicBuffer.CopyToByteArray(outbufEncrypted, out encryptedBuffer);
 
             }
             catch (Exception ex)
@@ -610,7 +610,7 @@ namespace ClockWithPhoto
               
             }
 
-            return encrptedString;
+            return encryptedBuffer;
         }
 
  
