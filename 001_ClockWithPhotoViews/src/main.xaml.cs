@@ -169,7 +169,7 @@ namespace ClockWithPhoto.Views
         }
         public async void Enrol(string szID)
         {
-            if (Device.RuntimePlatform == "UWP")
+            if (Device.RuntimePlatform == Device.UWP)
             {
                 App.mp.m_HandleReOpen("0");
             }
@@ -188,7 +188,7 @@ namespace ClockWithPhoto.Views
         }
         private void btnCancel_Clicked(object sender, EventArgs e)
         {
-            if (Device.RuntimePlatform == "UWP")
+            if (Device.RuntimePlatform == Device.UWP)
             {
                 App.mp.m_HandleReOpen("0");
             }

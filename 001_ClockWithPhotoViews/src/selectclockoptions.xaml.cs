@@ -182,12 +182,12 @@ namespace ClockWithPhoto.Views
                 {
                     if (szIn.Substring(0, 2) == "OK")
                     {
-                        if (Device.RuntimePlatform == "UWP")
+                        if (Device.RuntimePlatform == Device.UWP)
                         {
 							App.mp.m_HandleToast("Clocking for " + m_szEmployeeFriend + " sent successfully");
 							PlaySound();
                         }
-						else if (Device.RuntimePlatform == "Android")
+						else if (Device.RuntimePlatform == Device.Android)
                         {
 							PlaySound();
 							App.mp.m_HandleToast("Clocking for " + m_szEmployeeFriend + " sent successfully");
@@ -226,12 +226,12 @@ namespace ClockWithPhoto.Views
                 // Queued before the save so the saved data includes this record.
                 App.fds.Add(fd);
                 App.mp.SaveFailData();
-                if (Device.RuntimePlatform == "UWP")
+                if (Device.RuntimePlatform == Device.UWP)
                 {
 					App.mp.m_HandleToast("Off-line clocking for " + m_szEmployeeFriend + " saved");
 					PlaySound();
 				}
-                else if (Device.RuntimePlatform == "Android")
+                else if (Device.RuntimePlatform == Device.Android)
                 {
 					PlaySound();
 					App.mp.m_HandleToast("Off-line clocking for " + m_szEmployeeFriend + " saved");
@@ -353,7 +353,7 @@ namespace ClockWithPhoto.Views
                     bSent = true;
                     // Leaves the page after the send is started, not after it finishes; the result
                     // reaches the user from the callbacks.
-                    if (Device.RuntimePlatform == "iOS")
+                    if (Device.RuntimePlatform == Device.iOS)
                     {
                         // pg is App.ip; if that is null this throws and, inside the try, falls
                         // into the catch, which does not send the clocking again.
@@ -400,7 +400,7 @@ namespace ClockWithPhoto.Views
                     }
                     bSent = true;
 
-                    if (Device.RuntimePlatform == "iOS")
+                    if (Device.RuntimePlatform == Device.iOS)
                     {
                         await pg.Navigation.PopToRootAsync();
                     }
@@ -449,7 +449,7 @@ namespace ClockWithPhoto.Views
                     App.mp.CallServerFunctionRetry(szURI, false, HandleClock, HandleClockFail, true);
                 }
 
-                if (Device.RuntimePlatform == "iOS")
+                if (Device.RuntimePlatform == Device.iOS)
                 {
                     // Not covered here; an exception goes up to the caller, and Login_Tapped
                     // shows it.
