@@ -73,8 +73,7 @@ namespace ClockWithPhoto.Views
             var assembly = typeof(App).GetTypeInfo().Assembly;
 
             // Create a stream with the file in the assembly
-            string szName = "ClockWithPhoto.Resources.Error.wav";
-            return assembly.GetManifestResourceStream(szName);
+            return assembly.GetManifestResourceStream("ClockWithPhoto.Resources.Error.wav");
         }
         /// <summary>
         /// Reply must hold at least three ";;;" markers: the text between the first two is the

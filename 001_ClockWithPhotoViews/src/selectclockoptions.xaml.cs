@@ -148,8 +148,7 @@ namespace ClockWithPhoto.Views
         {
             var assembly = typeof(App).GetTypeInfo().Assembly;
             // The filename argument is ignored; the same embedded resource is always returned.
-            var stream = assembly.GetManifestResourceStream("ClockWithPhoto.Resources.Error.wav");
-            return stream;
+            return assembly.GetManifestResourceStream("ClockWithPhoto.Resources.Error.wav");
         }
 
         void PlaySound()
@@ -601,7 +600,7 @@ namespace ClockWithPhoto.Views
                 // all employees, not only this department's.
                 szEmployeeRows = App.mp.getReturnedRows(App.m_szEmployees);
                 int n = 1;
-                string szDept = cbDepartments.Items[cbDepartments.SelectedIndex].ToString();
+                string szDept = cbDepartments.Items[cbDepartments.SelectedIndex];
                 foreach (string[] szRow in szEmployeeRows)
                 {
                     if (szDept == szRow[2])

@@ -68,9 +68,9 @@ namespace ClockWithPhoto.Views
         public void BrandPage()
         {
             lblCompany.Text = App.mp.m_szName;
-            btnLogin.BackgroundColor = Color.FromHex(App.mp.m_szColour); ;
+            btnLogin.BackgroundColor = Color.FromHex(App.mp.m_szColour);
             btnLogin.TextColor = Color.FromHex(App.mp.m_szTextColour);
-            btnBack.BackgroundColor = Color.FromHex(App.mp.m_szColour); ;
+            btnBack.BackgroundColor = Color.FromHex(App.mp.m_szColour);
             btnBack.TextColor = Color.FromHex(App.mp.m_szTextColour);
 
         }
@@ -123,7 +123,7 @@ namespace ClockWithPhoto.Views
                 int i = 1;
                 // The picker text is compared with column 2 of each row to select that
                 // department's employees.
-                string szDepartment = cbDepartments.Items[cbDepartments.SelectedIndex].ToString();
+                string szDepartment = cbDepartments.Items[cbDepartments.SelectedIndex];
 
                 foreach (string[] row in szEmployeeRows)
                 {

@@ -4,7 +4,6 @@ using System.Net;
 using System.Text;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using System.Reflection;
 using Xamarin.Forms.Xaml;
 
 using Xamarin.Forms;
@@ -74,8 +73,6 @@ namespace ClockWithPhoto
         public App ()
 		{
 			InitializeComponent();
-   
-            var assembly = typeof(App).GetTypeInfo().Assembly;
 
             fds = new List<FailData>();
 
@@ -514,14 +511,13 @@ namespace ClockWithPhoto
 
         public static void SetMainPage ()
 		{
-            Xamarin.Forms.Application app = Application.Current;
             var tabbedPage = new Xamarin.Forms.TabbedPage();
 
             tabbedPage.Children.Add(new NavigationPage(new main()) { Title = "Home", Icon = (FileImageSource)Device.OnPlatform<string>("tab_feed.png", null, null) });
             tabbedPage.Children.Add(new NavigationPage(new AboutPage()) { Title = "About", Icon = (FileImageSource)Device.OnPlatform<string>("tab_about.png", null, null) });
             tabbedPage.BarBackgroundColor = Color.FromHex(mp.m_szColour);
 
-            app.MainPage = tabbedPage;
+            Application.Current.MainPage = tabbedPage;
             Application.Current.MainPage.HeightRequest = 10000;
 
         }
@@ -626,8 +622,7 @@ namespace ClockWithPhoto
 
                 for (i = 0; i < Data.Length; i++)
                 {
-                    uint c = Data[i];
-                    input[i] = (byte)c;
+                    input[i] = (byte)Data[i];
                 }
                 for (i = Data.Length; i < size; i++)
                 {
@@ -651,8 +646,7 @@ namespace ClockWithPhoto
                for (i = 0; i < bts.Length; i++)
                 {
 
-                    int x = bts[i];
-                    var xHex = x.ToString("X2");
+                    var xHex = bts[i].ToString("X2");
 
                     b2[i * 2] = (byte)xHex[0];
                     b2[i * 2 + 1] = (byte)xHex[1];
