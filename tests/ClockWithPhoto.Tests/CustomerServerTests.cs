@@ -6,7 +6,7 @@ using Xunit;
 
 namespace ClockWithPhoto.Tests
 {
-    public class ServerJobsTests
+    public class CustomerServerTests
     {
         static string[][] ClockingsAfter(int id) =>
             Customer.Query("select ID, EmployeeID, Unit, Direction, Latitude, Longitude, Division from Clockings").Where(r => int.Parse(r[0]) > id).Select(r => r.Skip(1).ToArray()).ToArray();
